@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.IO;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Ocsp;
@@ -48,7 +50,7 @@ namespace CryptoUtils
             oids.Add(OcspObjectIdentifiers.PkixOcspNonce);
             values.Add(new X509Extension(false, new DerOctetString(nonce.ToByteArray())));
 
-            ocspRequestor.SetRequestExtensions(new X509Extensions(oids, values));
+            ocspRequestor.SetRequestExtensions(new X509Extensions(oids.Cast<DerObjectIdentifier>().ToList(), values.Cast<X509Extension>().ToList()));
             OcspReq recquest = ocspRequestor.Generate();
             return recquest;
         }
@@ -86,7 +88,7 @@ namespace CryptoUtils
                 OcspReqGenerator ocspReqGen = new OcspReqGenerator();
                 ocspReqGen.AddRequest(id);
                 BigInteger nonce = BigInteger.ValueOf(System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
-                ocspReqGen.SetRequestExtensions(new X509Extensions(new ArrayList() { OcspObjectIdentifiers.PkixOcspNonce }, new ArrayList() { new X509Extension(false, new DerOctetString(nonce.ToByteArray())) }));
+                ocspReqGen.SetRequestExtensions(new X509Extensions(new List<DerObjectIdentifier>() { OcspObjectIdentifiers.PkixOcspNonce }, new List<X509Extension>() { new X509Extension(false, new DerOctetString(nonce.ToByteArray())) }));
 
                 var ocspSolicitud = ocspReqGen.Generate().GetEncoded();
 

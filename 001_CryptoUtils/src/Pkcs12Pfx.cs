@@ -16,10 +16,10 @@ namespace CryptoUtils
         {
             //Gernerar PK12 que representan los certificados y la cadena de confianza
             try { 
-                AsymmetricKeyParameter llavePrivada = PrivateKeyFactory.DecryptKey(Strings.ToByteArray(password), llave);
+                AsymmetricKeyParameter llavePrivada = PrivateKeyFactory.DecryptKey(password.ToCharArray(), llave);
                 X509Certificate cerPublica = new X509CertificateParser().ReadCertificate(cer);
                 X509Certificate cerEmisor = new X509CertificateParser().ReadCertificate(certificadoEmisor);
-                Pkcs12Store TiendaCertificados = new Pkcs12Store();
+                Pkcs12Store TiendaCertificados = new Pkcs12StoreBuilder().Build();
                 X509CertificateEntry[] chainCert = new X509CertificateEntry[CertificatesIntro];
                 chainCert[0] = new X509CertificateEntry(cerPublica);
                 if (CertificatesIntro > 1)

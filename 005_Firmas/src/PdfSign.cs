@@ -27,7 +27,7 @@ namespace Firmas
             Pkcs12Store pk12 = null;
             string alias = null;
 
-            pk12 = new Pkcs12Store(stp12, password.ToCharArray());
+            pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
             // Only the first alias holding a private key is used; other keys in the store are
             // ignored.
             foreach (string al in pk12.Aliases)
@@ -75,7 +75,7 @@ namespace Firmas
                 Pkcs12Store pk12 = null;
                 string alias = null;
 
-                pk12 = new Pkcs12Store(stp12, password.ToCharArray());
+                pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
                 foreach (string al in pk12.Aliases)
                     if (pk12.IsKeyEntry(al) && pk12.GetKey(al).Key.IsPrivate)
                     {
@@ -101,10 +101,10 @@ namespace Firmas
                     PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
 
-                    sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WINCER_SIGNED);
+                    sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WincerSigned);
                     sap.SignDate = horaFirma;
 
-                    PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
+                    PdfSignature dic = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached);
                     if (esMultiple)
                     {
                         sap.Reason = "E - register";
@@ -122,8 +122,8 @@ namespace Firmas
                     // told csize * 2 + 2 characters, two per byte plus the angle brackets.
                     // Example: 15000 gives 30002.
                     int csize = 15000;
-                    Hashtable exc = new Hashtable();
-                    exc.Add(PdfName.CONTENTS, csize * 2 + 2);
+                    System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
+                    exc.Add(PdfName.Contents, csize * 2 + 2);
                     sap.PreClose(exc);
 
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
@@ -144,7 +144,7 @@ namespace Firmas
                     DateTime now = DateTime.Now;
 
                     //Se crea un nuevo cliente tsa
-                    ITSAClient t = new TSAClientBouncyCastle(urlTsa);
+                    ITsaClient t = new TsaClientBouncyCastle(urlTsa);
                     //Validacion OCSP
 
                     if (z509.Length >= 2 && respOcspSign == null && !string.IsNullOrEmpty(urlOcsp))
@@ -153,14 +153,14 @@ namespace Firmas
                         respOcspSign = ocs.GetEncoded();
                     }
 
-                    PdfPKCS7 signPk = new PdfPKCS7(priKey, z509, null, "SHA256", false);
+                    PdfPkcs7 signPk = new PdfPkcs7(priKey, z509, null, "SHA256", false);
                     // The authenticated attributes must be built from the same hash, time and OCSP
                     // response passed to GetEncodedPKCS7, or the signature would not match the
                     // attributes embedded there.
-                    byte[] authAtr = signPk.GetAuthenticatedAttributeBytes(hash, now, respOcspSign);
+                    byte[] authAtr = PdfPkcs7.GetAuthenticatedAttributeBytes(hash, now, respOcspSign);
                     signPk.Update(authAtr, 0, authAtr.Length);
 
-                    byte[] pkcs7 = signPk.GetEncodedPKCS7(hash, now, t, respOcspSign);
+                    byte[] pkcs7 = signPk.GetEncodedPkcs7(hash, now, t, respOcspSign);
                     // The check allows pkcs7.Length up to csize + 2, but outc below is only csize
                     // bytes, so a signature of csize + 1 or csize + 2 bytes passes here and then
                     // fails in Array.Copy; either way it lands in the catch.
@@ -173,7 +173,7 @@ namespace Firmas
                     Array.Copy(pkcs7, 0, outc, 0, pkcs7.Length);
 
                     PdfDictionary dics = new PdfDictionary();
-                    dics.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+                    dics.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
 
                     sap.Close(dics);
                 }
@@ -205,7 +205,7 @@ namespace Firmas
             // Keeps sFinal open after Close so the caller can still read it.
             stp.Writer.CloseStream = false;
             PdfSignatureAppearance pa = stp.SignatureAppearance;
-            pa.SetCrypto(null, cadena, null, PdfSignatureAppearance.WINCER_SIGNED); //Tipo firma Invisible
+            pa.SetCrypto(null, cadena, null, PdfSignatureAppearance.WincerSigned); //Tipo firma Invisible
             pa.Acro6Layers = true;
             pa.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
 
@@ -226,7 +226,7 @@ namespace Firmas
             pa.Reason = horaFirmas;
             
             pa.SignDate = horaOcsp;
-            PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
+            PdfSignature dic = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached);
             dic.Date = new PdfDate(pa.SignDate);
             if (pa.Reason != null)
                 dic.Reason = pa.Reason;
@@ -236,8 +236,8 @@ namespace Firmas
             pa.CryptoDictionary = dic;
 
             int tamañoRes = 4000;
-            Hashtable colorTable = new Hashtable();
-            colorTable[PdfName.CONTENTS] = tamañoRes * 2 + 2;
+            System.util.NullValueDictionary<PdfName, int> colorTable = new System.util.NullValueDictionary<PdfName, int>();
+            colorTable[PdfName.Contents] = tamañoRes * 2 + 2;
             pa.PreClose(colorTable);
 
             Stream s = pa.RangeStream;
@@ -259,7 +259,7 @@ namespace Firmas
             PdfDictionary dics = new PdfDictionary();
             Array.Copy(pk, 0, outc, 0, pk.Length);
 
-            dics.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+            dics.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
             pa.Close(dics);
 
             MethodUsed = "El documento se firmó sin TimeStamp";
@@ -303,7 +303,7 @@ namespace Firmas
                 Pkcs12Store pk12 = null;
                 string alias = null;
 
-                pk12 = new Pkcs12Store(stp12, password.ToCharArray());
+                pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
                 foreach (string al in pk12.Aliases)
                     if (pk12.IsKeyEntry(al) && pk12.GetKey(al).Key.IsPrivate)
                     {
@@ -327,10 +327,10 @@ namespace Firmas
                     PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
 
-                    sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WINCER_SIGNED);
+                    sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WincerSigned);
                     sap.SignDate = horaFirma;
 
-                    PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
+                    PdfSignature dic = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached);
                     if (esMultiple)
                     {
                         sap.Reason = razon;
@@ -345,8 +345,8 @@ namespace Firmas
                     sap.CryptoDictionary = dic;
 
                     int csize = 15000;
-                    Hashtable exc = new Hashtable();
-                    exc.Add(PdfName.CONTENTS, csize * 2 + 2);
+                    System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
+                    exc.Add(PdfName.Contents, csize * 2 + 2);
                     sap.PreClose(exc);
 
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
@@ -365,7 +365,7 @@ namespace Firmas
                     DateTime now = DateTime.Now;
 
                     //Se crea un nuevo cliente tsa
-                    ITSAClient t = new TSAClientBouncyCastle(urlTsa);
+                    ITsaClient t = new TsaClientBouncyCastle(urlTsa);
                     //Validacion OCSP
 
                     if (z509.Length >= 2 && respOcspSign == null && !string.IsNullOrEmpty(urlOcsp))
@@ -374,11 +374,11 @@ namespace Firmas
                         respOcspSign = ocs.GetEncoded();
                     }
 
-                    PdfPKCS7 signPk = new PdfPKCS7(priKey, z509, null, "SHA256", false);
-                    byte[] authAtr = signPk.GetAuthenticatedAttributeBytes(hash, now, respOcspSign);
+                    PdfPkcs7 signPk = new PdfPkcs7(priKey, z509, null, "SHA256", false);
+                    byte[] authAtr = PdfPkcs7.GetAuthenticatedAttributeBytes(hash, now, respOcspSign);
                     signPk.Update(authAtr, 0, authAtr.Length);
 
-                    byte[] pkcs7 = signPk.GetEncodedPKCS7(hash, now, t, respOcspSign);
+                    byte[] pkcs7 = signPk.GetEncodedPkcs7(hash, now, t, respOcspSign);
                     if (csize + 2 < pkcs7.Length)
                         throw new Exception("Not enough space");
 
@@ -386,7 +386,7 @@ namespace Firmas
                     Array.Copy(pkcs7, 0, outc, 0, pkcs7.Length);
 
                     PdfDictionary dics = new PdfDictionary();
-                    dics.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+                    dics.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
 
                     sap.Close(dics);
                 }
@@ -411,7 +411,7 @@ namespace Firmas
             PdfStamper stp = PdfStamper.CreateSignature(new PdfReader(archivo), sFinal, '\0', null, true);
             stp.Writer.CloseStream = false;
             PdfSignatureAppearance pa = stp.SignatureAppearance;
-            pa.SetCrypto(null, cadena, null, PdfSignatureAppearance.WINCER_SIGNED); //Tipo firma Invisible
+            pa.SetCrypto(null, cadena, null, PdfSignatureAppearance.WincerSigned); //Tipo firma Invisible
             pa.Acro6Layers = true;
             pa.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
 
@@ -432,7 +432,7 @@ namespace Firmas
             // Unlike FirmarPdfInvisible, the signing time here is the current time, and horaOcsp
             // is not used.
             pa.SignDate = DateTime.Now;
-            PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
+            PdfSignature dic = new PdfSignature(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached);
             dic.Date = new PdfDate(pa.SignDate);
             if (pa.Reason != null)
                 dic.Reason = pa.Reason;
@@ -442,8 +442,8 @@ namespace Firmas
             pa.CryptoDictionary = dic;
 
             int tamañoRes = 4000;
-            Hashtable colorTable = new Hashtable();
-            colorTable[PdfName.CONTENTS] = tamañoRes * 2 + 2;
+            System.util.NullValueDictionary<PdfName, int> colorTable = new System.util.NullValueDictionary<PdfName, int>();
+            colorTable[PdfName.Contents] = tamañoRes * 2 + 2;
             pa.PreClose(colorTable);
 
             Stream s = pa.RangeStream;
@@ -463,7 +463,7 @@ namespace Firmas
             PdfDictionary dics = new PdfDictionary();
             Array.Copy(pk, 0, outc, 0, pk.Length);
 
-            dics.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+            dics.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
             pa.Close(dics);
 
             MethodUsed = "El documento se firmó sin TimeStamp";

@@ -97,7 +97,7 @@ namespace ServiceApp
         {
             try
             {
-                var nodoCN = from Object v in new X509CertificateParser().ReadCertificate(certificado).SubjectDN.GetValues().ToArray() where v.ToString().ToLower().Contains("responsable") select v;
+                var nodoCN = from Object v in new X509CertificateParser().ReadCertificate(certificado).SubjectDN.GetValueList().ToArray() where v.ToString().ToLower().Contains("responsable") select v;
                 if (nodoCN != null && nodoCN.Count() > 0)
                 {
                     return nodoCN.ToArray()[0].ToString().Replace("Responsable", "").Replace(":", "").Trim();

@@ -826,7 +826,7 @@ namespace ServiceApp
                     mBitacora.AddEvento(string.Format("Error Estatus servicio TSA {0}", response.Status), false);
                 }
                 mHoraTSA = response.TimeStampToken.TimeStampInfo.GenTime;
-                var strNomIssuer = Convert.ToString(response.TimeStampToken.SignerID.IssuerAsString);
+                var strNomIssuer = Convert.ToString(response.TimeStampToken.SignerID.Issuer);
                 int nPos = strNomIssuer.LastIndexOf("CN=");
                 var _certTsaResponsable = response.GetEncoded();
                 if (_certTsaResponsable != null)

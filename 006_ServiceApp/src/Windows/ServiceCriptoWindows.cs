@@ -1,5 +1,4 @@
 using CryptoUtils;
-using Org.Mentalis.Security.Cryptography;
 using ServiceAppInterfases;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,11 @@
+using System;
+
+namespace ToolsInterfases
+{
+    public interface IBitacora
+    {
+        #region Metodos
+        int AddEvento(Exception error);
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace ServiceAppInterfases
+{
+    public interface IClienteJalmetro : IServiceCriptoWindows
+    {
+        #region Metodos
+        void ShowEnlaceJalmetroViewer();
+        #endregion
+    }
+}

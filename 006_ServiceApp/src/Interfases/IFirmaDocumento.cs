@@ -1,0 +1,6 @@
+namespace ServiceAppInterfases
+{
+    public interface IFirmaDocumento
+    {
+    }
+}

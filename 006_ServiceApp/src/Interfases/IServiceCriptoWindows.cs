@@ -1,0 +1,11 @@
+namespace ServiceAppInterfases
+{
+    public interface IServiceCriptoWindows : IServiceCripto
+    {
+        #region Metodos
+        void IniciaWorkAsync();
+        void CancelaAccion();
+        void ShowBitacora();
+        #endregion
+    }
+}
