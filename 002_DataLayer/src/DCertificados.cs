@@ -67,11 +67,7 @@ namespace DataLayer
 
         public byte[] DownloadFile(string url)
         {
-            string requestFile = GetRequest(url);
-
-            // The body was already decoded as text, so binary content does not round-trip to its
-            // original bytes.
-            return System.Text.Encoding.UTF8.GetBytes(requestFile);
+            return new WebClient().DownloadData(url);
         }
 
         public List<string> GetListFiles2(string url)
