@@ -493,6 +493,7 @@ namespace ServiceApp
                 {
                     mHoraOCSP = response.Headers["Date"].ToString();
                 }
+                response.Close();
                 return true;
             }
             catch (WebException ex)

@@ -176,6 +176,7 @@ namespace ServiceApp.Windows
                     ShowInfoFirmaActual(documento);
                     documento.EsMultiple = true;
                     FirmarSimpleDocumento(nuevoCertificado, documento);
+                    if (mFirmaDocumento.Error) throw new Exception(mBitacora.Eventos.Last().Mensaje);
                     documento.Firmado = true;
                     mDocsOK++;
                 }
