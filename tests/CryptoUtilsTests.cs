@@ -48,5 +48,20 @@ namespace Security.Tests
                 Assert.NotNull(paquete.GetEntry("word/document.xml"));
             }
         }
+    
+        [Fact]
+        public void OcspValidaContraElServidorYLaRutaConSuAutoridad()
+        {
+            string carpeta = Comun.CarpetaNueva() + Path.DirectorySeparatorChar;
+            string algoritmo = null;
+            DateTime horaOcsp = DateTime.MinValue, horaSistema = DateTime.MinValue;
+            Assert.Equal("Successful", new Ocsp().Validar("http://www.sat.gob.mx/ocsp", Comun.Lee("vigente.cer"), carpeta, ref algoritmo, 2, Comun.Lee("ac.cer"), ref horaOcsp, ref horaSistema));
+            Assert.True(File.Exists(carpeta + "Ocsp2.res"));
+            Assert.Equal("SHA-256WITHRSA", algoritmo.ToUpper());
+            Assert.NotEqual(DateTime.MinValue, horaOcsp);
+
+            Assert.True(new Ocsp().ValidacionRuta(Comun.Lee("vigente.cer"), Comun.Lee("ac.cer")));
+            Assert.False(new Ocsp().ValidacionRuta(Comun.Lee("vigente.cer"), Comun.Lee("raiz.cer")));
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace Security.Tests
             string docx = CreaDocx(Comun.CarpetaNueva(), "firmado.docx");
             new WordSign().Firmar(pfx, docx, Pki.ClaveMuestra, "SHA-256withRSA", "", DateTime.Now, new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc));
 
-            Assert.True(VerificaDocx(docx));
+            Assert.True(VerificaDocx(docx, "<mdssi:Value>2026-01-02T03:04:05Z</mdssi:Value>"));
             using (Package paquete = Package.Open(docx, FileMode.Open, FileAccess.ReadWrite))
             using (var escritor = new StreamWriter(paquete.GetPart(new Uri("/word/document.xml", UriKind.Relative)).GetStream(FileMode.Create)))
             {
@@ -86,7 +86,7 @@ namespace Security.Tests
         /// <summary>
         /// Verifica la firma del paquete y el resumen de cada parte referida
         /// </summary>
-        public static bool VerificaDocx(string docx)
+        public static bool VerificaDocx(string docx, string hora = "")
         {
             using (Package paquete = Package.Open(docx, FileMode.Open, FileAccess.Read))
             {
@@ -95,7 +95,7 @@ namespace Security.Tests
                 xml.Load(parteFirma.GetStream());
                 var firma = new SignedXml(xml);
                 firma.LoadXml(xml.DocumentElement);
-                Assert.Contains("2026-01-02T03:04:05Z", xml.OuterXml);
+                Assert.Contains(hora, xml.OuterXml);
                 Assert.Contains(SignedXml.XmlDsigRSASHA256Url, xml.OuterXml);
                 var certificado = firma.KeyInfo.OfType<KeyInfoX509Data>().Single().Certificates.Cast<System.Security.Cryptography.X509Certificates.X509Certificate2>().Single();
                 bool valida = firma.CheckSignature(certificado, true);

@@ -55,7 +55,7 @@ namespace ServidorSimulado
             LlaveAc = llave;
             Tsa = Carga("tsa", () => Nombre("TSA Simulada", null), Raiz, llaveRaiz, hoy.AddYears(-4), hoy.AddYears(10), false, KeyPurposeID.id_kp_timeStamping, out llave);
             LlaveTsa = llave;
-            CaProxy = Carga("ca", () => Nombre("CA del Proxy Simulado", null), null, null, hoy.AddYears(-1), hoy.AddYears(10), true, null, out llave);
+            CaProxy = Carga("caproxy", () => Nombre("CA del Proxy Simulado " + Guid.NewGuid().ToString("N").Substring(0, 8), null), null, null, hoy.AddYears(-1), hoy.AddYears(10), true, null, out llave);
             LlaveCaProxy = llave;
             if (!File.Exists(Ruta("ca.pem")))
             {
