@@ -26,13 +26,7 @@ namespace Security.Tests
 
         public void Espera()
         {
-            DateTime limite = DateTime.Now.AddMinutes(2);
-            while (!Terminado.IsSet && DateTime.Now < limite)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(Terminado.IsSet, "La firma no terminó");
+            VentanasTests.Espera(() => Terminado.IsSet);
         }
     }
 

@@ -6,6 +6,7 @@ namespace ServiceAppInterfases
         void IniciaWorkAsync();
         void CancelaAccion();
         void ShowBitacora();
+        void ShowBitacora(string nameBitacora);
         #endregion
     }
 }
