@@ -29,7 +29,7 @@ namespace ValidacionPagos
             SolicitudPublicacion sp = new SolicitudPublicacion();
             string cont = sp.encriptaMD5(txtContraseña.Text);
 
-            var clientec = new RestClient("https://qa.publicaciones.example/jalmetro/sidof/login/usuario");
+            var clientec = new RestClient(clsGlobalUrls.serviceLogin);
             var requestL = new RestRequest(Method.POST);
             requestL.RequestFormat = DataFormat.Json;
             requestL.AddBody(new { user = txtUsuario.Text, password = cont});

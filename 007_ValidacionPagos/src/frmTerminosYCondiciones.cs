@@ -51,7 +51,7 @@ namespace ValidacionPagos
             string rutaPdf = rutaPdfSol();
             if (rutaPdf != "")
             {                
-                var client = new RestClient("https://qa.publicaciones.example/jalmetro/sidof/publicaciones/procesaPublicacion/acepta");
+                var client = new RestClient(clsGlobalUrls.serviceAceptaPublicacion);
                 var request = new RestRequest();
                 request.Method = Method.PUT;                
                 request.RequestFormat = DataFormat.Json;
