@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Entidades;
+using iTextSharp.text.pdf;
 using ServidorSimulado;
 using ValidacionPagos;
 using WaClienteJALMETRO;
@@ -15,17 +18,21 @@ namespace Security.Tests
     public class VentanasTests
     {
         /// <summary>
-        /// Cierra con la respuesta dada los cuadros de mensaje abiertos y anota su título
+        /// Cierra los cuadros de mensaje abiertos respondiendo Sí (o Aceptar) y anota su texto; al
+        /// diálogo de carpetas le elige la carpeta dada
         /// </summary>
-        public static System.Windows.Forms.Timer CierraDialogos(List<string> titulos, DialogResult respuesta)
+        public static System.Windows.Forms.Timer CierraDialogos(List<string> mensajes, string carpeta = null)
         {
             var reloj = new System.Windows.Forms.Timer { Interval = 200 };
             reloj.Tick += (s, e) =>
             {
-                foreach (Form dialogo in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                foreach (Form dialogo in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" || f.GetType().Name == "DialogForm").ToList())
                 {
-                    lock (titulos) titulos.Add(dialogo.Text);
-                    dialogo.BeginInvoke(new Action(() => dialogo.DialogResult = respuesta));
+                    var campo = dialogo.GetType().GetField(dialogo.GetType().Name == "DialogForm" ? "owner" : "msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    var carpetas = campo.GetValue(dialogo) as FolderBrowserDialog;
+                    if (carpetas != null) carpetas.SelectedPath = carpeta;
+                    else lock (mensajes) mensajes.Add((string)campo.GetValue(dialogo));
+                    dialogo.BeginInvoke(new Action(() => dialogo.DialogResult = carpetas != null ? DialogResult.OK : DialogResult.Yes));
                 }
             };
             reloj.Start();
@@ -51,8 +58,8 @@ namespace Security.Tests
         [Fact]
         public void IngresarSinAutenticacionAbreLaVentanaQueFirmaUnJalmetro()
         {
-            var titulos = new List<string>();
-            using (CierraDialogos(titulos, DialogResult.Yes))
+            var mensajes = new List<string>();
+            using (CierraDialogos(mensajes))
             {
                 var login = new frmLogin();
                 login.Show();
@@ -68,11 +75,75 @@ namespace Security.Tests
                 Control<TextBox>(ventana, "txtKey").Text = Comun.Pki.Ruta("vigente.key");
                 Control<TextBox>(ventana, "txtClave").Text = Pki.ClaveMuestra;
                 Control<Button>(ventana, "btnFirmar").PerformClick();
-                Espera(() => File.Exists(salida) && Control<Button>(ventana, "btnFirmar").Enabled && titulos.Contains("Firma"));
+                Espera(() => File.Exists(salida) && Control<Button>(ventana, "btnFirmar").Enabled && mensajes.Count == 2);
 
-                Assert.Equal(new[] { "Resultado", "Firma" }, titulos);
+                Assert.Equal(new[] { "Operación terminada satisfactoriamente", "¿Desea firmar otro documento?" }, mensajes);
                 ventana.Dispose();
                 login.Dispose();
+            }
+        }
+    
+        [Fact]
+        public void LoginConUsuarioDelServicioLlenaElUsuarioYAbreLaVentana()
+        {
+            var mensajes = new List<string>();
+            using (CierraDialogos(mensajes))
+            {
+                var login = new frmLogin();
+                login.Show();
+                Control<TextBox>(login, "txtUsuario").Text = "capturista";
+                Control<TextBox>(login, "txtContraseña").Text = "otra";
+                Control<Button>(login, "btnLoginAceptar").PerformClick();
+                Assert.Equal(new[] { "Credenciales Incorrectas" }, mensajes);
+
+                Control<TextBox>(login, "txtContraseña").Text = "Jalmetro2026";
+                Control<Button>(login, "btnLoginAceptar").PerformClick();
+                Assert.Equal("capturista@publicaciones.example", clsGlobalUsuario.email);
+                Assert.Equal(7, clsGlobalUsuario.idUsuario);
+                Assert.Equal(2, clsGlobalUsuario.listRolesTareas.Count);
+                Assert.False(login.Visible);
+                foreach (Form forma in Application.OpenForms.Cast<Form>().ToList()) forma.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SolicitudDePublicacionYAceptacionEscribenElPdf()
+        {
+            var mensajes = new List<string>();
+            string carpeta = Comun.CarpetaNueva();
+            using (CierraDialogos(mensajes, carpeta))
+            {
+                var ventana = new frmFirmaEle();
+                ventana.Show();
+                Control<TabControl>(ventana, "tabPrincipal").SelectedIndex = 1;
+                Control<ComboBox>(ventana, "cmbTipo").SelectedItem = "AVISOS";
+                Assert.Equal(SolicitudPublicacion.diasParaAvisos().Min().ToString("yyyy-MM-dd"), Control<ComboBox>(ventana, "cmbFecha").Text);
+                Control<TextBox>(ventana, "txtLlavePago").Text = "LP-2026-0002";
+                Control<Button>(ventana, "btnSolicitar").PerformClick();
+                string folio = clsGlobalPublicacion.folio;
+                Assert.StartsWith("SOL-", folio);
+                Assert.Equal("AVISOS", clsGlobalPublicacion.tipoPublicacion);
+                Assert.All(typeof(clsGlobalPublicacion).GetProperties(), p => Assert.False(string.IsNullOrEmpty((string)p.GetValue(null)), p.Name));
+                Assert.False(ventana.Visible);
+
+                ventana.Show();
+                Control<Button>(ventana, "btnSolicitar").PerformClick();
+                Assert.Equal(new[] { "La llave de pago ya fue utilizada" }, mensajes);
+
+                Control<Button>(Application.OpenForms.OfType<frmTerminosYCondiciones>().Single(), "btnTerminosAcept").PerformClick();
+                string pdf = Path.Combine(carpeta, folio + ".pdf");
+                Assert.Contains(folio, new PdfReader(pdf).Info["Title"]);
+                Assert.StartsWith("¡Su Pdf de solicitud se creó exitosamente!", mensajes.Last());
+                Assert.Null(clsGlobalPublicacion.folio);
+
+                clsGlobalPublicacion.folio = folio;
+                clsGlobalPublicacion.tipoPublicacion = "AVISOS";
+                var terminos = new frmTerminosYCondiciones();
+                terminos.Show();
+                Control<Button>(terminos, "btnTerminosAcept").PerformClick();
+                Assert.StartsWith("La carpeta de destino ya contiene", mensajes[mensajes.Count - 2]);
+                Assert.StartsWith("No se pudo procesar su solicitud", mensajes.Last());
+                foreach (Form forma in Application.OpenForms.Cast<Form>().ToList()) forma.Dispose();
             }
         }
     }

@@ -2,10 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Entidades;
+using Newtonsoft.Json;
+using RestSharp;
 using ServiceApp;
 using ServiceApp.Windows;
 using ServiceAppInterfases;
+using ValidacionPagos;
 
 namespace WaClienteJALMETRO
 {
@@ -40,6 +45,14 @@ namespace WaClienteJALMETRO
         private Button btnBuscarCer;
         private Button btnBuscarKey;
         private CheckBox chkTimeStamp;
+        private TabPage tabSolicitud;
+        private Label lblTipo;
+        private Label lblFecha;
+        private Label lblLlavePago;
+        private ComboBox cmbTipo;
+        private ComboBox cmbFecha;
+        private TextBox txtLlavePago;
+        private Button btnSolicitar;
         private Button btnFirmar;
         private Button btnDetener;
         private Button btnSalir;
@@ -316,6 +329,74 @@ namespace WaClienteJALMETRO
             }
         }
 
+        private void cmbTipo_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            List<DateTime> fechas = cmbTipo.Text == "LICITACIONES" ? SolicitudPublicacion.diasParaLicitacion()
+                : cmbTipo.Text == "AVISOS" ? SolicitudPublicacion.diasParaAvisos() : SolicitudPublicacion.diasParaVacantes();
+            cmbFecha.Items.Clear();
+            cmbFecha.Items.AddRange(fechas.OrderBy(fecha => fecha).Select(fecha => (object)fecha.ToString("yyyy-MM-dd")).ToArray());
+            cmbFecha.SelectedIndex = 0;
+        }
+
+        private void btnSolicitar_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var cliente = new RestClient(clsGlobalUrls.serviceProcesaPublicacion);
+                var request = new RestRequest(Method.POST);
+                request.RequestFormat = DataFormat.Json;
+                request.AddBody(new { llavePago = txtLlavePago.Text, tipoPublicacion = cmbTipo.Text, fechaPublicacion = cmbFecha.Text });
+                clsProcesaPublicacionResponse respuesta = null;
+                IRestResponse responseP = cliente.Execute(request);
+                try
+                {
+                    respuesta = JsonConvert.DeserializeObject<clsProcesaPublicacionResponse>(responseP.Content);
+                }
+                catch
+                {
+                    MessageBox.Show("Servicios no disponibles", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+                if (respuesta == null)
+                {
+                    MessageBox.Show("No se puede conectar con el servidor", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+                if (respuesta.messageCode != 200)
+                {
+                    MessageBox.Show(respuesta.response, "Mensaje", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+                }
+                SolicitudPublicacion.inicializaVariablesGlobales();
+                clsPublicacion publicacion = respuesta.publicacion;
+                clsGlobalPublicacion.folio = publicacion.folio;
+                clsGlobalPublicacion.nombreLicitacion = publicacion.nombreLicitacion;
+                clsGlobalPublicacion.referencia = publicacion.referencia;
+                clsGlobalPublicacion.fechaPublicacion = publicacion.fechaPublicacion;
+                clsGlobalPublicacion.tipoPublicacion = publicacion.tipoPublicacion;
+                clsGlobalPublicacion.stamp = publicacion.stamp;
+                clsGlobalPublicacion.valido = publicacion.valido;
+                clsGlobalPublicacion.razonSocial = publicacion.razonSocial;
+                clsGlobalPublicacion.fechaPresentacion = publicacion.fechaPresentacion;
+                clsGlobalPublicacion.montoEfectivamentePagado = publicacion.montoEfectivamentePagado;
+                clsGlobalPublicacion.llavePago = publicacion.llavePago;
+                clsGlobalPublicacion.noOperacion = publicacion.noOperacion;
+                clsGlobalPublicacion.md5 = publicacion.md5;
+                clsGlobalPublicacion.tipoPersona = publicacion.tipoPersona;
+                clsGlobalPublicacion.nombrePDF = publicacion.nombrePDF;
+                clsGlobalPublicacion.nombrePublicador = publicacion.nombrePublicador;
+                clsGlobalPublicacion.cargoPublicador = publicacion.cargoPublicador;
+                clsGlobalPublicacion.areaPublicador = publicacion.areaPublicador;
+                frmTerminosYCondiciones frmTerminos = new frmTerminosYCondiciones();
+                frmTerminos.Show();
+                this.Hide();
+            }
+            catch (Exception error)
+            {
+                MuestraError(error);
+            }
+        }
+
         private void mnuVisor_Click(object sender, EventArgs e)
         {
             mClienteJalmetro.ShowEnlaceJalmetroViewer();
@@ -372,6 +453,14 @@ namespace WaClienteJALMETRO
             btnBuscarCer = new Button();
             btnBuscarKey = new Button();
             chkTimeStamp = new CheckBox();
+            tabSolicitud = new TabPage();
+            lblTipo = new Label();
+            lblFecha = new Label();
+            lblLlavePago = new Label();
+            cmbTipo = new ComboBox();
+            cmbFecha = new ComboBox();
+            txtLlavePago = new TextBox();
+            btnSolicitar = new Button();
             btnFirmar = new Button();
             btnDetener = new Button();
             btnSalir = new Button();
@@ -385,6 +474,7 @@ namespace WaClienteJALMETRO
             mnuPrincipal.SuspendLayout();
             tabPrincipal.SuspendLayout();
             tabFirma.SuspendLayout();
+            tabSolicitud.SuspendLayout();
             stsPrincipal.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -417,6 +507,7 @@ namespace WaClienteJALMETRO
             // tabPrincipal
             // 
             tabPrincipal.Controls.Add(tabFirma);
+            tabPrincipal.Controls.Add(tabSolicitud);
             tabPrincipal.Location = new Point(12, 32);
             tabPrincipal.Name = "tabPrincipal";
             tabPrincipal.SelectedIndex = 0;
@@ -629,6 +720,79 @@ namespace WaClienteJALMETRO
             chkTimeStamp.TabIndex = 14;
             chkTimeStamp.Text = "Estampado de tiempo";
             // 
+            // tabSolicitud
+            // 
+            tabSolicitud.Controls.Add(lblTipo);
+            tabSolicitud.Controls.Add(cmbTipo);
+            tabSolicitud.Controls.Add(lblFecha);
+            tabSolicitud.Controls.Add(cmbFecha);
+            tabSolicitud.Controls.Add(lblLlavePago);
+            tabSolicitud.Controls.Add(txtLlavePago);
+            tabSolicitud.Controls.Add(btnSolicitar);
+            tabSolicitud.Location = new Point(4, 25);
+            tabSolicitud.Name = "tabSolicitud";
+            tabSolicitud.Padding = new Padding(3);
+            tabSolicitud.Size = new Size(592, 301);
+            tabSolicitud.TabIndex = 1;
+            tabSolicitud.Text = "Solicitud de publicación";
+            tabSolicitud.UseVisualStyleBackColor = true;
+            // 
+            // lblTipo
+            // 
+            lblTipo.AutoSize = true;
+            lblTipo.Location = new Point(16, 24);
+            lblTipo.Name = "lblTipo";
+            lblTipo.Text = "Tipo de publicación";
+            // 
+            // cmbTipo
+            // 
+            cmbTipo.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbTipo.Items.AddRange(new object[] { "LICITACIONES", "AVISOS", "VACANTES" });
+            cmbTipo.Location = new Point(200, 21);
+            cmbTipo.Name = "cmbTipo";
+            cmbTipo.Size = new Size(300, 24);
+            cmbTipo.TabIndex = 0;
+            cmbTipo.SelectedIndexChanged += new EventHandler(cmbTipo_SelectedIndexChanged);
+            // 
+            // lblFecha
+            // 
+            lblFecha.AutoSize = true;
+            lblFecha.Location = new Point(16, 64);
+            lblFecha.Name = "lblFecha";
+            lblFecha.Text = "Fecha de publicación";
+            // 
+            // cmbFecha
+            // 
+            cmbFecha.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbFecha.Location = new Point(200, 61);
+            cmbFecha.Name = "cmbFecha";
+            cmbFecha.Size = new Size(300, 24);
+            cmbFecha.TabIndex = 1;
+            // 
+            // lblLlavePago
+            // 
+            lblLlavePago.AutoSize = true;
+            lblLlavePago.Location = new Point(16, 104);
+            lblLlavePago.Name = "lblLlavePago";
+            lblLlavePago.Text = "Llave de pago";
+            // 
+            // txtLlavePago
+            // 
+            txtLlavePago.Location = new Point(200, 101);
+            txtLlavePago.Name = "txtLlavePago";
+            txtLlavePago.Size = new Size(300, 22);
+            txtLlavePago.TabIndex = 2;
+            // 
+            // btnSolicitar
+            // 
+            btnSolicitar.Location = new Point(200, 144);
+            btnSolicitar.Name = "btnSolicitar";
+            btnSolicitar.Size = new Size(110, 36);
+            btnSolicitar.TabIndex = 3;
+            btnSolicitar.Text = "Solicitar";
+            btnSolicitar.UseVisualStyleBackColor = true;
+            btnSolicitar.Click += new EventHandler(btnSolicitar_Click);
+            // 
             // btnFirmar
             // 
             btnFirmar.Location = new Point(12, 372);
@@ -725,6 +889,8 @@ namespace WaClienteJALMETRO
             mnuPrincipal.PerformLayout();
             tabFirma.ResumeLayout(false);
             tabFirma.PerformLayout();
+            tabSolicitud.ResumeLayout(false);
+            tabSolicitud.PerformLayout();
             tabPrincipal.ResumeLayout(false);
             stsPrincipal.ResumeLayout(false);
             stsPrincipal.PerformLayout();

@@ -1,7 +1,8 @@
 // Programa sustituto (stand-in) de los servidores externos que el cliente llama por nombre y que aquí
 // no se alcanzan: el sitio de certificados del Diario Oficial (lista.txt, los .cer de las autoridades,
 // TSAServers.xml, la página del visor), el OCSP del SAT (https://cfdi.sat.gob.mx/edofiel y
-// http://www.sat.gob.mx/ocsp) y la autoridad de sellos de tiempo de la lista. Escucha en 127.0.0.1
+// http://www.sat.gob.mx/ocsp), la autoridad de sellos de tiempo de la lista y el servicio de
+// publicaciones (Publicaciones.cs). Escucha en 127.0.0.1
 // como proxy HTTP (el cliente llega con http_proxy=http://127.0.0.1:PUERTO); a un CONNECT responde con
 // TLS con un certificado del host emitido por su propia CA (ca.pem en la carpeta de datos).
 // Uso: mono ServidorSimulado.exe PUERTO CARPETA_DE_DATOS
@@ -34,6 +35,7 @@ namespace ServidorSimulado
     {
         #region Declaracion de campos
         protected readonly Pki mPki;
+        protected readonly Publicaciones mPublicaciones = new Publicaciones(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "datos"));
         protected readonly Dictionary<string, X509Certificate2> mCertificadosTls = new Dictionary<string, X509Certificate2>();
         protected AsymmetricCipherKeyPair mLlavesTls;
         #endregion
@@ -128,6 +130,8 @@ namespace ServidorSimulado
                     if (ruta == "/edofiel" || ruta == "/ocsp")
                         return solicitud.Metodo == "POST" ? RespuestaOcsp(solicitud.Cuerpo) : new Respuesta(200, "text/plain", "OCSP");
                     break;
+                case "publicaciones-qa.example":
+                    return mPublicaciones.Responde(solicitud, ruta);
                 case "tsa.sinpe.fi.cr":
                     if (ruta == "/tsahttp/" && solicitud.Metodo == "POST")
                         return RespuestaTsa(solicitud.Cuerpo);
