@@ -116,6 +116,17 @@ namespace Security.Tests
                 paquete.GetEntry("contrato.pdf").Open().CopyTo(firmado);
                 VerificaPdf(firmado.ToArray());
             }
+
+            string abiertos = Comun.Explorador();
+            cliente.ShowBitacora();
+            VentanasTests.Espera(() => File.Exists(abiertos));
+            string bitacora = File.ReadAllText(abiertos).Trim();
+            Assert.EndsWith(".xml", bitacora);
+            string informe = Path.Combine(carpeta, "informe.xml");
+            cliente.SaveBitacora(informe);
+            Assert.False(File.Exists(bitacora));
+            Assert.Contains("El documento se firmó con servidor TimeStamp", File.ReadAllText(informe));
+            Assert.Contains("Informe informe exportado correctamente", cliente.Registro.Informacion);
         }
 
         [Fact]

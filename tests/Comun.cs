@@ -23,6 +23,19 @@ namespace Security.Tests
             return carpeta;
         }
 
+        /// <summary>
+        /// Pone primero en PATH un explorer.exe que anota en el archivo devuelto lo que se le pide abrir
+        /// </summary>
+        public static string Explorador()
+        {
+            string carpeta = CarpetaNueva();
+            string abiertos = Path.Combine(carpeta, "abiertos.txt");
+            File.WriteAllText(Path.Combine(carpeta, "explorer.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" >> " + abiertos + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(carpeta, "explorer.exe")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", carpeta + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return abiertos;
+        }
+
         public static byte[] Lee(string nombre)
         {
             return File.ReadAllBytes(Pki.Ruta(nombre));

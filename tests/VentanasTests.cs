@@ -146,5 +146,23 @@ namespace Security.Tests
                 foreach (Form forma in Application.OpenForms.Cast<Form>().ToList()) forma.Dispose();
             }
         }
+    
+        [Fact]
+        public void MenuAbreElVisorYMuestraLaVersion()
+        {
+            var mensajes = new List<string>();
+            string abiertos = Comun.Explorador();
+            using (CierraDialogos(mensajes))
+            using (var ventana = new frmFirmaEle())
+            {
+                ventana.Show();
+                var menu = (ToolStripMenuItem)ventana.MainMenuStrip.Items[0];
+                menu.DropDownItems["mnuVersion"].PerformClick();
+                Assert.Equal(new[] { "Versión 0.1" }, mensajes);
+                menu.DropDownItems["mnuVisor"].PerformClick();
+                Espera(() => File.Exists(abiertos));
+                Assert.Equal("http://diariooficial.gob.mx/entrega_publicacion_verifJALMETRO.php", File.ReadAllText(abiertos).Trim());
+            }
+        }
     }
 }
