@@ -30,6 +30,10 @@ namespace Security.Tests
             string alias = almacen.Aliases.Single(a => almacen.IsKeyEntry(a));
             Assert.Equal(2, almacen.GetCertificateChain(alias).Length);
             Assert.Null(new Pkcs12Pfx().Generar(Comun.Lee("vigente.key"), Comun.Lee("vigente.cer"), "otra", Comun.Lee("ac.cer"), null, 2));
+
+            pfx = new Pkcs12Pfx().Generar(Comun.Lee("vigente.key"), Comun.Lee("vigente.cer"), Pki.ClaveMuestra, Comun.Lee("ac.cer"), Comun.Lee("raiz.cer"), 3);
+            almacen.Load(new MemoryStream(pfx), Pki.ClaveMuestra.ToCharArray());
+            Assert.Equal(3, almacen.GetCertificateChain(alias).Length);
         }
 
         [Fact]
@@ -59,6 +63,8 @@ namespace Security.Tests
             Assert.True(File.Exists(carpeta + "Ocsp2.res"));
             Assert.Equal("SHA-256WITHRSA", algoritmo.ToUpper());
             Assert.NotEqual(DateTime.MinValue, horaOcsp);
+            Assert.Equal("Revoked", new Ocsp().Validar("http://www.sat.gob.mx/ocsp", Comun.Lee("revocado.cer"), carpeta, ref algoritmo, 3, Comun.Lee("ac.cer"), ref horaOcsp, ref horaSistema));
+            Assert.Equal("SignatureInvalid", new Ocsp().Validar("http://www.sat.gob.mx/ocsp", Comun.Lee("vigente.cer"), carpeta, ref algoritmo, 4, Comun.Lee("raiz.cer"), ref horaOcsp, ref horaSistema));
 
             Assert.True(new Ocsp().ValidacionRuta(Comun.Lee("vigente.cer"), Comun.Lee("ac.cer")));
             Assert.False(new Ocsp().ValidacionRuta(Comun.Lee("vigente.cer"), Comun.Lee("raiz.cer")));

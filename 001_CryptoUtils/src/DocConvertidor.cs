@@ -137,30 +137,36 @@ namespace CryptoUtils
             object targetPath = fileOut;
             object missing = System.Type.Missing;
 
-            oDoc = oWord.Documents.Open(ref sourcePath,
-                            ref missing, ref missing, ref missing, ref missing,
-                            ref missing, ref missing, ref missing, ref missing,
-                          ref missing, ref missing, ref missing, ref missing,
-                          ref missing, ref missing, ref missing);
             try
             {
-                oDoc.Convert();
+                oDoc = oWord.Documents.Open(ref sourcePath,
+                                ref missing, ref missing, ref missing, ref missing,
+                                ref missing, ref missing, ref missing, ref missing,
+                              ref missing, ref missing, ref missing, ref missing,
+                              ref missing, ref missing, ref missing);
+                try
+                {
+                    oDoc.Convert();
+                }
+                catch
+                {
+
+                }
+                oDoc.SaveAs(ref targetPath, ref format, ref missing, ref missing,
+                  ref missing, ref missing, ref missing, ref missing,
+                  ref missing, ref missing, ref missing, ref missing,
+                  ref missing, ref missing, ref missing, ref missing);
+
+
+                oDoc.Close(ref missing, ref missing, ref missing);
+                oDoc = null;
             }
-            catch
+            finally
             {
-
+                // Word se cierra aunque Open o SaveAs fallen
+                oWord.Quit(ref missing, ref missing, ref missing);
+                oWord = null;
             }
-            oDoc.SaveAs(ref targetPath, ref format, ref missing, ref missing,
-              ref missing, ref missing, ref missing, ref missing,
-              ref missing, ref missing, ref missing, ref missing,
-              ref missing, ref missing, ref missing, ref missing);
-
-
-            oDoc.Close(ref missing, ref missing, ref missing);
-            oDoc = null;
-
-            oWord.Quit(ref missing, ref missing, ref missing);
-            oWord = null;
 
             return "convertido";
         }
@@ -227,7 +233,7 @@ namespace CryptoUtils
             /// <returns>ruta donde esta el parche, mensaje de error , nulo</returns>
             private string Encontrar32()
             {
-                string programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                string programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
                 string pathe = null;
                 try
                 {

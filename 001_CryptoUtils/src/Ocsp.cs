@@ -107,7 +107,31 @@ namespace CryptoUtils
                 string estado = null;
                 if (OcspRespuesta.Status == OcspRespStatus.Successful)
                 {
-                    estado = "Successful";
+                    //Se valida la firma (del emisor o de un responsable OCSP emitido por el), el nonce y el estado del certificado
+                    BasicOcspResp basica = (BasicOcspResp)OcspRespuesta.GetResponseObject();
+                    Asn1OctetString nonceRespuesta = basica.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce);
+                    SingleResp respuesta = basica.Responses.FirstOrDefault(r => r.GetCertID().Equals(id));
+                    if (!basica.Verify(CertEmisorValidar.GetPublicKey()) && !basica.GetCerts().Any(c => c.IsSignatureValid(CertEmisorValidar.GetPublicKey())
+                        && c.GetExtendedKeyUsage() != null && c.GetExtendedKeyUsage().Contains(KeyPurposeID.id_kp_OCSPSigning) && basica.Verify(c.GetPublicKey())))
+                    {
+                        estado = "SignatureInvalid";
+                    }
+                    else if (nonceRespuesta != null && !Arrays.AreEqual(nonceRespuesta.GetOctets(), nonce.ToByteArray()))
+                    {
+                        estado = "NonceInvalid";
+                    }
+                    else if (respuesta == null || respuesta.GetCertStatus() is UnknownStatus)
+                    {
+                        estado = "Unknown";
+                    }
+                    else if (respuesta.GetCertStatus() is RevokedStatus)
+                    {
+                        estado = "Revoked";
+                    }
+                    else
+                    {
+                        estado = "Successful";
+                    }
                 }
                 else if (OcspRespuesta.Status == OcspRespStatus.InternalError)
                 {
@@ -147,6 +171,7 @@ namespace CryptoUtils
                 {
                     ms.Write(buffer, 0, read);
                 }
+                input.Close();
                 return ms.ToArray();
             }
         }

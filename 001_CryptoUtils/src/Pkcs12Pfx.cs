@@ -26,6 +26,10 @@ namespace CryptoUtils
                 {
                     chainCert[1] = new X509CertificateEntry(cerEmisor);
                 }
+                if (CertificatesIntro > 2)
+                {
+                    chainCert[2] = new X509CertificateEntry(new X509CertificateParser().ReadCertificate(certificadoRoot));
+                }
                 TiendaCertificados.SetKeyEntry("Pkcs12Cache", new AsymmetricKeyEntry(llavePrivada), chainCert);
                 MemoryStream stream = new MemoryStream();
                 TiendaCertificados.Save(stream, password.ToCharArray(), new SecureRandom());
