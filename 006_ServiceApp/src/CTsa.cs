@@ -121,7 +121,7 @@ namespace ServiceApp
         public List<CTsa> BuildListTsa()
         {
             List<CTsa> lstLocal = GetListaTsa(tsaData.LoadTsaLocal());
-            List<CTsa> lstWeb = GetListaTsa(tsaData.DownLoadTsaOnline("http://diariooficial.gob.mx/certificadosSAT/TSAServers.xml"));
+            List<CTsa> lstWeb = GetListaTsa(tsaData.DownLoadTsaOnline("https://diariooficial.gob.mx/certificadosSAT/TSAServers.xml"));
             List<CTsa> lstTemporal = UnificaLista(lstLocal, lstWeb);
             SaveLista(lstTemporal);
             return lstTemporal;

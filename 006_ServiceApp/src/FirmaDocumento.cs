@@ -157,8 +157,8 @@ namespace ServiceApp
             set
             {
                 mError = value;
-                if (mError) esError = "No";
-                else esError = "Si";
+                if (mError) esError = "Si";
+                else esError = "No";
             }
         }
         private string esError;
@@ -252,7 +252,7 @@ namespace ServiceApp
                                 MemoryStream res2 = new PdfSign().FirmarMultiplePdfByTsa(UrlOCSP, mUrlServerTsa, documentoFirmar, certificadoNuevo, certificadOriginal, clave, GetHoraFirmas(), mHoraFirma, ref mResOcspSignDocs, ref mensaje, esMultiple, mHoraTSA, razon, ubicacion);
                                 using (FileStream fs = new FileStream(rutaTmp + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".pdf", FileMode.OpenOrCreate))
                                 {
-                                    fs.Write(res2.GetBuffer(), 0, res2.GetBuffer().Length);
+                                    fs.Write(res2.GetBuffer(), 0, (int)res2.Length);
                                     fs.Dispose();
                                 }
                             }
@@ -261,7 +261,7 @@ namespace ServiceApp
                                 MemoryStream res2 = new PdfSign().FirmarMultiplePdfInvisible(documentoFirmar, certificadoNuevo, certificadOriginal, clave, GetHoraFirmas(), mHoraFirma, ref mensaje, esMultiple, razon, ubicacion);
                                 using (FileStream fs = new FileStream(rutaTmp + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".pdf", FileMode.OpenOrCreate))
                                 {
-                                    fs.Write(res2.GetBuffer(), 0, res2.GetBuffer().Length);
+                                    fs.Write(res2.GetBuffer(), 0, (int)res2.Length);
                                     fs.Dispose();
                                 }
                             }
@@ -271,7 +271,7 @@ namespace ServiceApp
                             MemoryStream res2 = new PdfSign().FirmarPdfByTsa(UrlOCSP, mUrlServerTsa, documentoFirmar, certificadoNuevo, certificadOriginal, clave, GetHoraFirmas(), mHoraFirma, ref mResOcspSignDocs, ref mensaje, esMultiple);
                             using (FileStream fs = new FileStream(rutaTmp + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".pdf", FileMode.OpenOrCreate))
                             {
-                                fs.Write(res2.GetBuffer(), 0, res2.GetBuffer().Length);
+                                fs.Write(res2.GetBuffer(), 0, (int)res2.Length);
                                 fs.Dispose();
                             }
                         }

@@ -278,8 +278,8 @@ namespace ServiceApp
         {
             // Same list is checked twice with the first flag true and then false; both passes
             // report through ShowInfoActual.
-            mFirmaDocumento.RevisaCertificadosOnLine(true, "http://diariooficial.gob.mx/certificadosSAT/lista.txt", ShowInfoActual);
-            mFirmaDocumento.RevisaCertificadosOnLine(false, "http://diariooficial.gob.mx/certificadosSAT/lista.txt", ShowInfoActual);
+            mFirmaDocumento.RevisaCertificadosOnLine(true, "https://diariooficial.gob.mx/certificadosSAT/lista.txt", ShowInfoActual);
+            mFirmaDocumento.RevisaCertificadosOnLine(false, "https://diariooficial.gob.mx/certificadosSAT/lista.txt", ShowInfoActual);
         }
 
         protected virtual void GetListaTsa()
@@ -297,9 +297,9 @@ namespace ServiceApp
                 // Cancellation is polled between steps only; a step already running is never
                 // interrupted. An early return still runs the finally block, so messages and the
                 // log are always produced.
+                mMensajesToShow = new List<CMensajes>();
                 if (mWorker.CancellationPending) return;
                 //Valida los archivos de entrada;
-                mMensajesToShow = new List<CMensajes>();
                 // Error is shared across runs of the same instance and must be reset here, or a
                 // failure from the previous run would abort this one.
                 mFirmaDocumento.Error = false;
@@ -323,13 +323,13 @@ namespace ServiceApp
 
                 //Se conecta para verificar que no se expiraron los certificados
                 if (mWorker.CancellationPending) return;
-                mBitacora.Proceso = string.Format("Verificando certificados en [{0}]...", "http://diariooficial.gob.mx/certificadosSAT/");
+                mBitacora.Proceso = string.Format("Verificando certificados en [{0}]...", "https://diariooficial.gob.mx/certificadosSAT/");
                 GetCertificadosOnLine();
                 ReportaAvance(1);
 
                 //Lee la lista de TSA
                 if (mWorker.CancellationPending) return;
-                mBitacora.Proceso = string.Format("Cargando lista servidores TSA [{0}]...", "http://diariooficial.gob.mx/certificadosSAT/TSAServers.xml");
+                mBitacora.Proceso = string.Format("Cargando lista servidores TSA [{0}]...", "https://diariooficial.gob.mx/certificadosSAT/TSAServers.xml");
                 GetListaTsa();
                 ReportaAvance(1);
 

@@ -155,17 +155,18 @@ namespace ServiceApp.Windows
         protected override void FirmaDocumentos(byte[] nuevoCertificado)
         {
             mBitacoraFilesNoSign = new Tools.Bitacora();
+            mDocsOK = 0;
+            mCallOcsp = 0;
             // The first five-minute window starts now, so the check in MainFirmaDocumentos covers
             // the first documents.
             mHoraInicioProceso = DateTime.Now;
             foreach (var documento in Documentos)
             {
                 if (mWorker.CancellationPending) return;
-                // Runs outside the try, so a TSA failure ends the whole batch instead of marking a
-                // single document.
-                BuildTsaFile(documento);
                 try
                 {
+                    // Inside the try, so a TSA failure marks only this document.
+                    BuildTsaFile(documento);
                     if (IsTime())
                     {
                         RealizaValidaciones(nuevoCertificado);
