@@ -99,6 +99,8 @@ namespace Firmas
                     // The final true appends the signature as an incremental update, leaving
                     // earlier revisions and signatures intact.
                     PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
+                    // Keeps mss open after Close so the caller can still read it.
+                    stp.Writer.CloseStream = false;
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
 
                     sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WincerSigned);
@@ -325,6 +327,8 @@ namespace Firmas
                     PdfReader pr = new PdfReader(str);
                     MemoryStream fout = mss;
                     PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
+                    // Keeps mss open after Close so the caller can still read it.
+                    stp.Writer.CloseStream = false;
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
 
                     sap.SetCrypto(null, z509, null, PdfSignatureAppearance.WincerSigned);
