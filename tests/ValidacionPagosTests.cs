@@ -45,6 +45,7 @@ namespace Security.Tests
                 while (aviso.DayOfWeek == DayOfWeek.Saturday || aviso.DayOfWeek == DayOfWeek.Sunday) aviso = aviso.AddDays(1);
             }
             Verifica(SolicitudPublicacion.diasParaAvisos(), aviso, DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday);
+            Assert.Contains(SolicitudPublicacion.diasParaAvisos(), f => f.DayOfWeek == DayOfWeek.Friday && f.Year > hoy.Year);
 
             bool semanaSiguiente = !(dia == DayOfWeek.Thursday || dia == DayOfWeek.Friday && antesDeLasTres);
             DateTime vacante = semanaSiguiente ? Siguiente(hoy.AddDays(6), DayOfWeek.Wednesday) : Siguiente(hoy, DayOfWeek.Wednesday);
@@ -69,6 +70,7 @@ namespace Security.Tests
             {
                 Assert.Contains(">SOL-2026-00042<", html);
                 Assert.Contains(" 2027-01-14</b>", html);
+                Assert.Contains(DateTime.Today.Year + ". </span>", html);
             }
             Assert.NotEqual(licitaciones, vacantes);
             SolicitudPublicacion.inicializaVariablesGlobales();

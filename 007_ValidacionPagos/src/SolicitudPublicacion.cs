@@ -111,7 +111,7 @@ namespace ValidacionPagos
             {
                 dateIncrement = dateIncrement.AddDays(1);
             }
-            for (int endDate = startDate.Year; dateIncrement.Year == endDate; dateIncrement = dateIncrement.AddDays(7))
+            for (DateTime endDate = startDate.AddYears(2); dateIncrement < endDate; dateIncrement = dateIncrement.AddDays(7))
             {
                 daysCollection.Add(dateIncrement);
             }

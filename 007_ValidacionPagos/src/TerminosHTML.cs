@@ -39,7 +39,7 @@ namespace ValidacionPagos
                                     "</span>" +
                                     "<br>" +
                                     "<span class=\"txt-traduct\">" +
-                                        "   Ciudad de M&eacute;xico a Miércoles 19 de Septiembre del 2018. " +
+                                        "   Ciudad de M&eacute;xico a " + obtieneFechaLarga(DateTime.Today.ToString()) + ". " +
                                     "</span>" +
                                 " </div>" +
                                 "                <div style=\"width: 100%; margin:20px;\" class=\"pull-left\"></div>" +
@@ -224,7 +224,7 @@ namespace ValidacionPagos
                                     "</span>" +
                                     "<br>" +
                                     "<span class=\"txt-traduct\">" +
-                                        "   Ciudad de M&eacute;xico a Miércoles 19 de Septiembre del 2018. " +
+                                        "   Ciudad de M&eacute;xico a " + obtieneFechaLarga(DateTime.Today.ToString()) + ". " +
                                     "</span>" +
                                 " </div>" +
                                 "                <div style=\"width: 100%; margin:20px;\" class=\"pull-left\"></div>" +
