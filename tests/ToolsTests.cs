@@ -27,6 +27,11 @@ namespace Security.Tests
                     Assert.Equal(new[] { "Ocsp.res", "a.pdf" }, paquete.Entries.Select(e => e.Name).OrderBy(n => n, System.StringComparer.Ordinal).ToArray());
                 }
             }
+
+            string sinLlave = Comun.CarpetaNueva();
+            File.WriteAllText(Path.Combine(sinLlave, "a.pdf"), "pdf");
+            Assert.ThrowsAny<System.Exception>(() => new GeneraZip().GeneraZipJalmetro(sinLlave, "paquete.jalmetro", null, true));
+            Assert.True(File.Exists(Path.Combine(sinLlave, "paquete.zip")));
         }
 
         [Fact]

@@ -62,11 +62,12 @@ namespace Tools
             if (bEncripta)
             {
                 byte[] encryced = LeerArchivos(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP))); 
-                System.IO.FileInfo borrarZipSinEncriptar = new System.IO.FileInfo(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP)));
-                borrarZipSinEncriptar.Delete();
 
                 CifradoDes obCifradoDes = new CryptoUtils.CifradoDes();
                 string textoEncriptado = obCifradoDes.Encrypt(encryced, llaveEncriptaZip);
+                // El zip sin cifrar se borra solo cuando ya se tiene el texto cifrado
+                System.IO.FileInfo borrarZipSinEncriptar = new System.IO.FileInfo(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP)));
+                borrarZipSinEncriptar.Delete();
 
                 using (StreamWriter strWriter = new StreamWriter(strPath + "\\" + Path.GetFileName(strNomDes.Replace(ZIP, JALMETRO)))) 
                 {
