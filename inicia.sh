@@ -8,6 +8,6 @@ dotnet build "$RAIZ/WaClienteJALMETRO.slnx" > /dev/null
 DATOS=${DATOS:-$HOME/servidor-simulado}
 source "$RAIZ/stubs/servidor.sh"
 echo "Servidor simulado en 127.0.0.1:$PUERTO; e.firmas de muestra en $DATOS (vigente.cer, vigente.key, contraseña en vigente.txt)"
-cd "$RAIZ/008_WaClienteJALMETRO/bin/Debug/net48"
+cd "$RAIZ/WaClienteJALMETRO/bin/Debug/net48"
 export http_proxy=http://127.0.0.1:$PUERTO MONO_IOMAP=all PATH="$RAIZ/stubs/explorer:$PATH"
 if [ -n "${DISPLAY:-}" ]; then mono WaClienteJALMETRO.exe; else xvfb-run -a mono WaClienteJALMETRO.exe; fi
