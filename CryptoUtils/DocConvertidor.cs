@@ -21,7 +21,7 @@ namespace CryptoUtils
                     object ofileIN = pathIn;
                     object ofileOUT = pathOut;
                     object oMissing = System.Reflection.Missing.Value;
-                    object oMissing2 = WdSaveOptions.wdSaveChanges;
+                    object oSaveChanges = WdSaveOptions.wdSaveChanges;
                     object orOriginalFormat = WdOriginalFormat.wdWordDocument;
                     Word.Visible = false;
 
@@ -32,7 +32,7 @@ namespace CryptoUtils
 
                     auxFile.Convert();
                     auxFile.SaveAs(ref ofileOUT, ref objformat, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing);
-                    auxFile.Close(ref oMissing2, ref orOriginalFormat, ref oMissing);
+                    auxFile.Close(ref oSaveChanges, ref orOriginalFormat, ref oMissing);
                     object saveChanges = System.Reflection.Missing.Value;
                     object originalFormat = System.Reflection.Missing.Value;
                     object routingRecipients = System.Reflection.Missing.Value;

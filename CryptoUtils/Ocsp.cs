@@ -51,8 +51,8 @@ namespace CryptoUtils
             values.Add(new X509Extension(false, new DerOctetString(nonce.ToByteArray())));
 
             ocspRequestor.SetRequestExtensions(new X509Extensions(oids.Cast<DerObjectIdentifier>().ToList(), values.Cast<X509Extension>().ToList()));
-            OcspReq recquest = ocspRequestor.Generate();
-            return recquest;
+            OcspReq request = ocspRequestor.Generate();
+            return request;
         }
 
         public static string GetResponsable(byte[] certificado)

@@ -63,27 +63,27 @@ namespace DataLayer
         {
             string[] splitted = path.Split(new char[] { '\\' });
 
-            string pathStrcured = string.Empty;
+            string pathStructured = string.Empty;
 
             for (int i = 0; i < splitted.Length; i++)
             {
-                pathStrcured += string.IsNullOrEmpty(pathStrcured) ? splitted[i] : "\\" + splitted[i];
+                pathStructured += string.IsNullOrEmpty(pathStructured) ? splitted[i] : "\\" + splitted[i];
 
                 // A segment with no dot, or with a dot only in first position, is treated as a
                 // folder; "TSAServers.xml" becomes a file.
                 if (splitted[i].IndexOf(".") <= 0)
                 {
-                    if (!Directory.Exists(pathStrcured))
+                    if (!Directory.Exists(pathStructured))
                     {
-                        Directory.CreateDirectory(pathStrcured);
+                        Directory.CreateDirectory(pathStructured);
                     }
                 }
                 else
                 {
-                    if (!File.Exists(pathStrcured))
+                    if (!File.Exists(pathStructured))
                     {
                         // Dispose releases the handle so later reads and writes are not blocked.
-                        File.Create(pathStrcured).Dispose();
+                        File.Create(pathStructured).Dispose();
                     }
                 }
             }

@@ -129,13 +129,13 @@ namespace Firmas
                     sap.PreClose(exc);
 
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
-                    Stream rangeStram = sap.RangeStream;
+                    Stream rangeStream = sap.RangeStream;
                     byte[] b = new byte[8192];
                     MemoryStream smss = new MemoryStream();
                     int n;
                     // Digests exactly the byte ranges outside the reserved /Contents gap, which is
                     // what a detached PKCS#7 signature covers.
-                    while ((n = rangeStram.Read(b, 0, b.Length)) > 0)
+                    while ((n = rangeStream.Read(b, 0, b.Length)) > 0)
                     {
                         md.BlockUpdate(b, 0, n);
                         smss.Write(b, 0, n);
@@ -238,9 +238,9 @@ namespace Firmas
             pa.CryptoDictionary = dic;
 
             int tamañoRes = 4000;
-            System.util.NullValueDictionary<PdfName, int> colorTable = new System.util.NullValueDictionary<PdfName, int>();
-            colorTable[PdfName.Contents] = tamañoRes * 2 + 2;
-            pa.PreClose(colorTable);
+            System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
+            exc[PdfName.Contents] = tamañoRes * 2 + 2;
+            pa.PreClose(exc);
 
             Stream s = pa.RangeStream;
             MemoryStream mss = new MemoryStream();
@@ -354,11 +354,11 @@ namespace Firmas
                     sap.PreClose(exc);
 
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
-                    Stream rangeStram = sap.RangeStream;
+                    Stream rangeStream = sap.RangeStream;
                     byte[] b = new byte[8192];
                     MemoryStream smss = new MemoryStream();
                     int n;
-                    while ((n = rangeStram.Read(b, 0, b.Length)) > 0)
+                    while ((n = rangeStream.Read(b, 0, b.Length)) > 0)
                     {
                         md.BlockUpdate(b, 0, n);
                         smss.Write(b, 0, n);
@@ -446,9 +446,9 @@ namespace Firmas
             pa.CryptoDictionary = dic;
 
             int tamañoRes = 4000;
-            System.util.NullValueDictionary<PdfName, int> colorTable = new System.util.NullValueDictionary<PdfName, int>();
-            colorTable[PdfName.Contents] = tamañoRes * 2 + 2;
-            pa.PreClose(colorTable);
+            System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
+            exc[PdfName.Contents] = tamañoRes * 2 + 2;
+            pa.PreClose(exc);
 
             Stream s = pa.RangeStream;
             MemoryStream mss = new MemoryStream();

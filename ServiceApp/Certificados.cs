@@ -130,7 +130,7 @@ namespace ServiceApp
                 Responsable = LimpiaResponsable(GetSubjectDNFromCertificate(isRoot, bytRetorno))
             };
         }
-        protected string AddCerificadoOnline(bool isRoot, string url, string certificadoName, FirmaDocumento.InformaDescargaCertificado infoDescargaCertificado)
+        protected string AddCertificadoOnline(bool isRoot, string url, string certificadoName, FirmaDocumento.InformaDescargaCertificado infoDescargaCertificado)
         {
             string urlCertificado = url + certificadoName;
             string msgError = string.Format("Ocurrio un error en el archivo {0}", urlCertificado);
@@ -178,7 +178,7 @@ namespace ServiceApp
             string msg = string.Empty;
             foreach (string certificado in lstCertificados)
             {
-                msg = AddCerificadoOnline(isRoot, url, certificado, infoDescargaCertificado);
+                msg = AddCertificadoOnline(isRoot, url, certificado, infoDescargaCertificado);
                 if (!string.IsNullOrEmpty(msg))
                 {
                     lstFaltantes.Add(msg);

@@ -27,7 +27,7 @@ namespace ServiceApp
         /// <summary>
         /// Carpeta de los certificados root
         /// </summary>
-        public const string UrlNameCetrificadosRoot = "Root/";
+        public const string UrlNameCertificadosRoot = "Root/";
         /// <summary>
         /// Url de los certificados root
         /// </summary>
@@ -669,7 +669,7 @@ namespace ServiceApp
             {
                 List<string> lista = (new DCertificados()).GetListFiles(url, !isRoot);
                 if (!isRoot)
-                    url = url.Replace(UrlNameListaCertificados, UrlNameCetrificadosRoot);
+                    url = url.Replace(UrlNameListaCertificados, UrlNameCertificadosRoot);
                 else
                     url = url.Replace(UrlNameListaCertificados, "");
                 string message = string.Format("No se encontraron certificados en {0}", url);
@@ -829,12 +829,12 @@ namespace ServiceApp
                 mHoraTSA = response.TimeStampToken.TimeStampInfo.GenTime;
                 var strNomIssuer = Convert.ToString(response.TimeStampToken.SignerID.Issuer);
                 int nPos = strNomIssuer.LastIndexOf("CN=");
-                var _certTsaResponsable = response.GetEncoded();
-                if (_certTsaResponsable != null)
+                var _respuestaTsa = response.GetEncoded();
+                if (_respuestaTsa != null)
                 {
                     using (FileStream fs = new FileStream(nameFileTsa, FileMode.Create))
                     {
-                        fs.Write(_certTsaResponsable, 0, _certTsaResponsable.Length);
+                        fs.Write(_respuestaTsa, 0, _respuestaTsa.Length);
                         fs.Dispose();
                     }
                     bEstado = true;

@@ -390,7 +390,7 @@ namespace ServiceApp
                 // check.
                 if (!mFirmaDocumento.Error)
                 {
-                    var mMensajeVerificacion = RevisaCerificadoViaOcsp(nuevoCertificado, 0);
+                    var mMensajeVerificacion = RevisaCertificadoViaOcsp(nuevoCertificado, 0);
                     if (!string.IsNullOrEmpty(mMensajeVerificacion))
                         mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = string.Format("Error OCSP : [{0}]", mMensajeVerificacion) });
                     ReportaAvance(1);
@@ -501,7 +501,7 @@ namespace ServiceApp
         /// </summary>
         /// <param name="nuevoCertificado"></param>
         /// <returns></returns>
-        protected virtual string RevisaCerificadoViaOcsp(byte[] nuevoCertificado, int iConsecutivoRes)
+        protected virtual string RevisaCertificadoViaOcsp(byte[] nuevoCertificado, int iConsecutivoRes)
         {
             mBitacora.Proceso = "Validación del certificado OCSP [Servicio Web]";
             return mFirmaDocumento.ValidaCertificadoOcsp(nuevoCertificado, Certificado, LlavePrivada, mFirmaDocumento.RutaTemporal, iConsecutivoRes);
@@ -605,7 +605,7 @@ namespace ServiceApp
         /// <summary>
         /// Metodo para construir archivo TSA';
         /// </summary>
-        protected virtual void BuildTsaFileFirsDoc()
+        protected virtual void BuildTsaFileFirstDoc()
         {
             // Only the first document gets a TSA file from its unsigned content; the
             // multiple-document client overrides FirmaDocumentos and builds one per document.
@@ -635,7 +635,7 @@ namespace ServiceApp
         /// <param name="nuevoCertificado"></param>
         protected virtual void FirmaDocumentos(byte[] nuevoCertificado)
         {
-            BuildTsaFileFirsDoc();
+            BuildTsaFileFirstDoc();
             foreach (var documento in Documentos)
             {
                 try
@@ -728,7 +728,7 @@ namespace ServiceApp
         /// <param name="directorio"></param>
         /// <param name="extenciones"></param>
         /// <returns></returns>
-        public static string FindExlude(string directorio, string[] extenciones)
+        public static string FindExclude(string directorio, string[] extenciones)
         {
             var mDocsFind = new List<CDocsSign>();
             var mDirectorio = new DirectoryInfo(directorio);

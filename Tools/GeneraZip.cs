@@ -61,10 +61,10 @@ namespace Tools
 
             if (bEncripta)
             {
-                byte[] encryced = LeerArchivos(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP))); 
+                byte[] bytesZip = LeerArchivos(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP))); 
 
                 CifradoDes obCifradoDes = new CryptoUtils.CifradoDes();
-                string textoEncriptado = obCifradoDes.Encrypt(encryced, llaveEncriptaZip);
+                string textoEncriptado = obCifradoDes.Encrypt(bytesZip, llaveEncriptaZip);
                 // El zip sin cifrar se borra solo cuando ya se tiene el texto cifrado
                 System.IO.FileInfo borrarZipSinEncriptar = new System.IO.FileInfo(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP)));
                 borrarZipSinEncriptar.Delete();

@@ -161,7 +161,7 @@ namespace WaClienteJALMETRO
                 MuestraAviso(string.Format(ServiceCripto.EmptyDir, txtDocs.Text));
                 return null;
             }
-            if (ServiceCripto.FindExlude(txtOut.Text, new string[] { }) != "0" || ServiceCripto.FindDirectory(txtOut.Text, extenciones) != string.Empty)
+            if (ServiceCripto.FindExclude(txtOut.Text, new string[] { }) != "0" || ServiceCripto.FindDirectory(txtOut.Text, extenciones) != string.Empty)
             {
                 MuestraAviso(string.Format(ServiceCripto.NoEmptyDir, txtOut.Text));
                 return null;
@@ -321,7 +321,7 @@ namespace WaClienteJALMETRO
         {
             try
             {
-                mClienteMultiple.ShowBitacora(mClienteMultiple.NameFilesNoSing);
+                mClienteMultiple.ShowBitacora(mClienteMultiple.NameFilesNoSign);
             }
             catch (Exception error)
             {

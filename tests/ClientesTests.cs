@@ -171,8 +171,8 @@ namespace Security.Tests
             Assert.Equal(new[] { "ArchivosRespuesta.zip", "a.pdf", "b.docx" }, Directory.GetFiles(salida).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray());
             VerificaPdf(File.ReadAllBytes(Path.Combine(salida, "a.pdf")));
             Assert.True(FirmasTests.VerificaDocx(Path.Combine(salida, "b.docx")));
-            Assert.Contains("c.pdf", File.ReadAllText(cliente.NameFilesNoSing));
-            Assert.DoesNotContain("a.pdf", File.ReadAllText(cliente.NameFilesNoSing));
+            Assert.Contains("c.pdf", File.ReadAllText(cliente.NameFilesNoSign));
+            Assert.DoesNotContain("a.pdf", File.ReadAllText(cliente.NameFilesNoSign));
         }
     
         private static JalmetroPrueba FirmaJalmetro(string efirma, string clave, bool cancela = false)

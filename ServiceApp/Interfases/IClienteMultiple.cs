@@ -6,7 +6,7 @@ namespace ServiceAppInterfases
     public interface IClienteMultiple : IServiceCriptoWindows
     {
         #region Propiedades
-        string NameFilesNoSing { get; }
+        string NameFilesNoSign { get; }
         #endregion
 
         #region Metodos

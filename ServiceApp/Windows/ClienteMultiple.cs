@@ -20,7 +20,7 @@ namespace ServiceApp.Windows
         protected int mDocsOK;
         protected int mCallOcsp;
         protected DateTime mHoraInicioProceso;
-        public string NameFilesNoSing { get; set; }
+        public string NameFilesNoSign { get; set; }
 
         public ClienteMultiple(
             ToolStripSplitButton toolLblBitacoraName,
@@ -139,7 +139,7 @@ namespace ServiceApp.Windows
             // MainFirmaDocumentos.
             mCallOcsp++;
             //Realizar la validacion y no validar internet.
-            RevisaCerificadoViaOcsp(nuevoCertificado, mCallOcsp);
+            RevisaCertificadoViaOcsp(nuevoCertificado, mCallOcsp);
             if (mFirmaDocumento.Error)
             {
                 // Throwing marks the current document as failed in FirmaDocumentos; the batch
@@ -235,10 +235,10 @@ namespace ServiceApp.Windows
                 //Guarda bitacora principal;
                 base.GeneraBitacoraFin();
                 //Genera bitacora de documentos no firmados;
-                NameFilesNoSing = mFirmaDocumento.RutaTemporal + @"\" + mFirmaDocumento.GetBitacoraName(Path.GetFileNameWithoutExtension(FileOutPut) + "_NOFIRMADOS") + ".html";  
+                NameFilesNoSign = mFirmaDocumento.RutaTemporal + @"\" + mFirmaDocumento.GetBitacoraName(Path.GetFileNameWithoutExtension(FileOutPut) + "_NOFIRMADOS") + ".html";  
                 mBitacoraFilesNoSign.Proceso = "Documentos no firmados";
                 mBitacoraFilesNoSign.Documento =  string.Format("{0} documentos con error", mBitacoraFilesNoSign.NumErrores);
-                mBitacoraFilesNoSign.ToInfoHtml(NameFilesNoSing);
+                mBitacoraFilesNoSign.ToInfoHtml(NameFilesNoSign);
             }
             catch (Exception error)
             {

@@ -198,16 +198,16 @@ namespace ServiceApp.Windows
             }
         }
 
-        protected virtual void Progreso(int iAvanze)
+        protected virtual void Progreso(int iAvance)
         {
 
             // A report of 0 still advances the bar by one step, so every ReportProgress call moves
             // it.
             var avance = 1;
 
-            if (iAvanze != 0)
+            if (iAvance != 0)
             {
-                avance = iAvanze;
+                avance = iAvance;
             }
 
             // The bar is fixed to the range 0..10 in LimpiaControles, so the value is clamped at
@@ -269,7 +269,7 @@ namespace ServiceApp.Windows
             if (ctrlFirma != null && ctrlSalir != null)
             {
                 var btnFirm = (Button)ctrlFirma;
-                var btnSlir = (Button)ctrlSalir;
+                var btnSalir = (Button)ctrlSalir;
 
                 // When called from DoWork, the buttons belong to the UI thread. The call is
                 // marshalled through the control registered as "frmMain", so that key must map to
@@ -280,11 +280,11 @@ namespace ServiceApp.Windows
                     var mainfrm = ((Form)GetControlByName("frmMain"));
                     // Estatus is the inverse of iniciOperacion. Starting an operation disables the
                     // sign button and enables exit; finishing does the reverse.
-                    mainfrm.Invoke(dlgInhb, new object[] { btnFirm, btnSlir, !iniciOperacion });
+                    mainfrm.Invoke(dlgInhb, new object[] { btnFirm, btnSalir, !iniciOperacion });
                 }
                 else
                 {
-                    InhabilitaBoton(btnFirm, btnSlir, !iniciOperacion);
+                    InhabilitaBoton(btnFirm, btnSalir, !iniciOperacion);
                 }
             }
 
@@ -296,18 +296,18 @@ namespace ServiceApp.Windows
                 if (ConfirmaSigFirma() == 0)
                 {
                     var valInit = String.Empty;
-                    var listaTxext = new List<TextBox>();
+                    var listaTxt = new List<TextBox>();
 
-                    listaTxext.Add((TextBox)GetControlByName("txtDocs"));
-                    listaTxext.Add((TextBox)GetControlByName("txtOut"));
-                    listaTxext.Add((TextBox)GetControlByName("txtCer"));
-                    listaTxext.Add((TextBox)GetControlByName("txtKey"));
-                    listaTxext.Add((TextBox)GetControlByName("txtClave"));
-                    listaTxext.Add((TextBox)GetControlByName("txtUbicacion"));
+                    listaTxt.Add((TextBox)GetControlByName("txtDocs"));
+                    listaTxt.Add((TextBox)GetControlByName("txtOut"));
+                    listaTxt.Add((TextBox)GetControlByName("txtCer"));
+                    listaTxt.Add((TextBox)GetControlByName("txtKey"));
+                    listaTxt.Add((TextBox)GetControlByName("txtClave"));
+                    listaTxt.Add((TextBox)GetControlByName("txtUbicacion"));
 
                     // Every one of the six keys must be present and hold a TextBox. A missing key
                     // yields null and the loop dereferences it.
-                    foreach (var txt in listaTxext)
+                    foreach (var txt in listaTxt)
                     {
                         if (txt.InvokeRequired)
                         {
