@@ -29,8 +29,7 @@ namespace CryptoUtils
             rijndaelCipher.IV = passwordBytes;
             var transform = rijndaelCipher.CreateEncryptor();
             var bytesEncriptar = Encoding.UTF8.GetBytes(txtOriginal);
-            var result = Convert.ToBase64String(transform.TransformFinalBlock(bytesEncriptar, 0, bytesEncriptar.Length));
-            return result;
+            return Convert.ToBase64String(transform.TransformFinalBlock(bytesEncriptar, 0, bytesEncriptar.Length));
         }
     }
 }

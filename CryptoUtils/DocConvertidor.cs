@@ -79,7 +79,7 @@ namespace CryptoUtils
             {
                 Word = new Microsoft.Office.Interop.Word.Application();
                 Word.Visible = false;
-                strVersion = Word.Version.ToString();
+                strVersion = Word.Version;
                 switch (strVersion)
                 {
                     case "7.0":

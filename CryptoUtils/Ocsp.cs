@@ -51,8 +51,7 @@ namespace CryptoUtils
             values.Add(new X509Extension(false, new DerOctetString(nonce.ToByteArray())));
 
             ocspRequestor.SetRequestExtensions(new X509Extensions(oids.Cast<DerObjectIdentifier>().ToList(), values.Cast<X509Extension>().ToList()));
-            OcspReq request = ocspRequestor.Generate();
-            return request;
+            return ocspRequestor.Generate();
         }
 
         public static string GetResponsable(byte[] certificado)
@@ -192,9 +191,7 @@ namespace CryptoUtils
             response = request.GetResponse();
             horaSistema = DateTime.Now;
             horaOCsp = DateTime.Parse(response.Headers["Date"].ToString());
-            StreamReader readerr = new StreamReader(response.GetResponseStream());
-
-            return readerr.BaseStream;
+            return response.GetResponseStream();
 
         }
     }

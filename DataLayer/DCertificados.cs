@@ -55,7 +55,7 @@ namespace DataLayer
         {
             // The response is never disposed here; a non-success status code throws WebException
             // from GetResponse.
-            HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url)).GetResponse();
+            HttpWebResponse response = (HttpWebResponse)WebRequest.Create(url).GetResponse();
             string result = string.Empty;
             using (StreamReader sr = new StreamReader(response.GetResponseStream()))
             {

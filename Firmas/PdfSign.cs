@@ -27,7 +27,8 @@ namespace Firmas
             Pkcs12Store pk12 = null;
             string alias = null;
 
-            pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
+            pk12 = new Pkcs12StoreBuilder().Build();
+            pk12.Load(stp12, password.ToCharArray());
             // Only the first alias holding a private key is used; other keys in the store are
             // ignored.
             foreach (string al in pk12.Aliases)
@@ -75,7 +76,8 @@ namespace Firmas
                 Pkcs12Store pk12 = null;
                 string alias = null;
 
-                pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
+                pk12 = new Pkcs12StoreBuilder().Build();
+                pk12.Load(stp12, password.ToCharArray());
                 foreach (string al in pk12.Aliases)
                     if (pk12.IsKeyEntry(al) && pk12.GetKey(al).Key.IsPrivate)
                     {
@@ -95,10 +97,9 @@ namespace Firmas
 
                     //iniciar proceso de firmar
                     PdfReader pr = new PdfReader(str);
-                    MemoryStream fout = mss;
                     // The final true appends the signature as an incremental update, leaving
                     // earlier revisions and signatures intact.
-                    PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
+                    PdfStamper stp = PdfStamper.CreateSignature(pr, mss, '\0', null, true);
                     // Keeps mss open after Close so the caller can still read it.
                     stp.Writer.CloseStream = false;
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
@@ -131,14 +132,12 @@ namespace Firmas
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
                     Stream rangeStream = sap.RangeStream;
                     byte[] b = new byte[8192];
-                    MemoryStream smss = new MemoryStream();
                     int n;
                     // Digests exactly the byte ranges outside the reserved /Contents gap, which is
                     // what a detached PKCS#7 signature covers.
                     while ((n = rangeStream.Read(b, 0, b.Length)) > 0)
                     {
                         md.BlockUpdate(b, 0, n);
-                        smss.Write(b, 0, n);
                     }
                     byte[] hash = new byte[md.GetDigestSize()];
                     md.DoFinal(hash, 0);
@@ -305,7 +304,8 @@ namespace Firmas
                 Pkcs12Store pk12 = null;
                 string alias = null;
 
-                pk12 = new Pkcs12StoreBuilder().Build(); pk12.Load(stp12, password.ToCharArray());
+                pk12 = new Pkcs12StoreBuilder().Build();
+                pk12.Load(stp12, password.ToCharArray());
                 foreach (string al in pk12.Aliases)
                     if (pk12.IsKeyEntry(al) && pk12.GetKey(al).Key.IsPrivate)
                     {
@@ -325,8 +325,7 @@ namespace Firmas
 
                     //iniciar proceso de firmar
                     PdfReader pr = new PdfReader(str);
-                    MemoryStream fout = mss;
-                    PdfStamper stp = PdfStamper.CreateSignature(pr, fout, '\0', null, true);
+                    PdfStamper stp = PdfStamper.CreateSignature(pr, mss, '\0', null, true);
                     // Keeps mss open after Close so the caller can still read it.
                     stp.Writer.CloseStream = false;
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
@@ -356,12 +355,10 @@ namespace Firmas
                     IDigest md = Org.BouncyCastle.Security.DigestUtilities.GetDigest("SHA256");
                     Stream rangeStream = sap.RangeStream;
                     byte[] b = new byte[8192];
-                    MemoryStream smss = new MemoryStream();
                     int n;
                     while ((n = rangeStream.Read(b, 0, b.Length)) > 0)
                     {
                         md.BlockUpdate(b, 0, n);
-                        smss.Write(b, 0, n);
                     }
                     byte[] hash = new byte[md.GetDigestSize()];
                     md.DoFinal(hash, 0);

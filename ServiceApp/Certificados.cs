@@ -70,7 +70,7 @@ namespace ServiceApp
         }
         public byte[] GetCertificadoRoot(string[] strElementosRoot)
         {
-            string auxResponsable = LimpiaResponsable(strElementosRoot[1].ToString());
+            string auxResponsable = LimpiaResponsable(strElementosRoot[1]);
             var certificado = ListCertificadosLocal.Where(tbl => tbl.Responsable.ToLower() == auxResponsable.ToLower());
             if (certificado != null && certificado.Count() > 0)
             {

@@ -491,7 +491,7 @@ namespace ServiceApp
                 mHoraSistema = DateTime.Now;
                 if (response.Headers["Date"] != null)
                 {
-                    mHoraOCSP = response.Headers["Date"].ToString();
+                    mHoraOCSP = response.Headers["Date"];
                 }
                 response.Close();
                 return true;
@@ -750,8 +750,7 @@ namespace ServiceApp
                     {
                         foreach (Certificado oc in Listcertificados)
                         {
-                            byte[] by = null;
-                            by = oc.ToByte();
+                            byte[] by = oc.ToByte();
                             if (by != null)
                             {
                                 X509Certificate2 certificado = new X509Certificate2(new X509Certificate(by));
@@ -827,8 +826,6 @@ namespace ServiceApp
                     mBitacora.AddEvento(string.Format("Error Estatus servicio TSA {0}", response.Status), false);
                 }
                 mHoraTSA = response.TimeStampToken.TimeStampInfo.GenTime;
-                var strNomIssuer = Convert.ToString(response.TimeStampToken.SignerID.Issuer);
-                int nPos = strNomIssuer.LastIndexOf("CN=");
                 var _respuestaTsa = response.GetEncoded();
                 if (_respuestaTsa != null)
                 {

@@ -730,7 +730,6 @@ namespace ServiceApp
         /// <returns></returns>
         public static string FindExclude(string directorio, string[] extenciones)
         {
-            var mDocsFind = new List<CDocsSign>();
             var mDirectorio = new DirectoryInfo(directorio);
             var mFiles = (from tbl in
                               mDirectorio.GetFiles()
@@ -749,7 +748,6 @@ namespace ServiceApp
         /// <returns></returns>
         public static string FindDirectory(string directorio, string[] extenciones)
         {
-            var mDocsFind = new List<CDocsSign>();
             var mDirectorio = new DirectoryInfo(directorio);
             var mFiles = (from tbl in
                               mDirectorio.GetDirectories()

@@ -94,7 +94,7 @@ namespace Tools
             try
             {
                 Log log = new Log(mensaje);
-                ret = AddEvento((ILog)log);
+                ret = AddEvento(log);
             }
             catch (Exception)
             {
@@ -109,7 +109,7 @@ namespace Tools
             try
             {
                 Log log = new Log(string.Format("Error:[{0}] Pila[{1}]", error.Message,error.StackTrace));
-                AddEvento((ILog)log);
+                AddEvento(log);
                 if (error.InnerException != null)
                 {
                     AddEvento(error.InnerException);

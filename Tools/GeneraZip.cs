@@ -37,7 +37,7 @@ namespace Tools
                     }
                     else
                     {
-                        File.Move(files[counter].ToString(), rutaDestino + "\\" + Path.GetFileName(files[counter]));
+                        File.Move(files[counter], rutaDestino + "\\" + Path.GetFileName(files[counter]));
                     }
                 }
             }
@@ -54,8 +54,6 @@ namespace Tools
             }
 
             ZipFile.CreateFromDirectory(strrutaZip, strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP)));
-
-            File.Exists(strPath + "\\" + Path.GetFileName(strNomDes.Replace(JALMETRO, ZIP)));
 
             Directory.Delete(strrutaZip,true);
 

@@ -447,7 +447,7 @@ namespace ValidacionPagos
             {
                 for (int i = 0; i < strings.Length; i++)
                 {
-                    if (s.ToString() == strings[i].ToString())
+                    if (s == strings[i])
                     {
                         return true;
                     }

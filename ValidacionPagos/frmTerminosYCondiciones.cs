@@ -158,7 +158,7 @@ namespace ValidacionPagos
             folderBrowserDialog1.Description = "Seleccione la ruta para guardar el archivo Pdf de la solicitud";
             folderBrowserDialog1.ShowDialog();
 
-            return folderBrowserDialog1.SelectedPath.ToString();
+            return folderBrowserDialog1.SelectedPath;
         }
 
         protected override void Dispose(bool disposing)

@@ -334,7 +334,7 @@ namespace WaClienteJALMETRO
             List<DateTime> fechas = cmbTipo.Text == "LICITACIONES" ? SolicitudPublicacion.diasParaLicitacion()
                 : cmbTipo.Text == "AVISOS" ? SolicitudPublicacion.diasParaAvisos() : SolicitudPublicacion.diasParaVacantes();
             cmbFecha.Items.Clear();
-            cmbFecha.Items.AddRange(fechas.OrderBy(fecha => fecha).Select(fecha => (object)fecha.ToString("yyyy-MM-dd")).ToArray());
+            cmbFecha.Items.AddRange(fechas.OrderBy(fecha => fecha).Select(fecha => fecha.ToString("yyyy-MM-dd")).ToArray());
             cmbFecha.SelectedIndex = 0;
         }
 

@@ -230,7 +230,7 @@ namespace ServiceApp.Windows
                 {
                     mBitacora.Documento = error.Documento;
                     mBitacora.Proceso = error.Proceso;
-                    mBitacora.AddEvento((ILog)error);
+                    mBitacora.AddEvento(error);
                 }
                 //Guarda bitacora principal;
                 base.GeneraBitacoraFin();
