@@ -567,7 +567,7 @@ namespace ServiceApp
                     mAllCertificados = new Certificados();
                 if (mAllCertificados.ListCertificadosLocal.Count <= 0)
                 {
-                    mBitacora.AddEvento(string.Format("La lista de certificados [Local] esta vacia favor de revisar el contenido del archivo {0}", "Certificados\\xCertificados.xml"), false);
+                    mBitacora.AddEvento(string.Format("La lista de certificados [Local] esta vacia favor de revisar el contenido del archivo {0}", DCertificados.PathCertificadosLocal), false);
                 }
             }
         }
@@ -685,7 +685,7 @@ namespace ServiceApp
                     return;
                 }
                 List<string> info = mAllCertificados.RevisaCertificadosFaltantes(isRoot, lista, url, infoDescargaCertificado);
-                mAllCertificados.Save("Certificados\\xCertificados.xml");
+                mAllCertificados.Save(DCertificados.PathCertificadosLocal);
                 if (info != null)
                 {
                     foreach (string mensaje in info)

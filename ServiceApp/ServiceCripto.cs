@@ -362,7 +362,7 @@ namespace ServiceApp
                 // registration, signing and packaging.
                 if (nuevoCertificado == null)
                 {
-                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = "Los elementos de la e.firma no son validos, verifique sus datos." });
+                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = FirmaDocumento.CLAVES_INCORRECTAS });
                     return;
                 }
                 ReportaAvance(1);
@@ -371,7 +371,7 @@ namespace ServiceApp
                 if (mWorker.CancellationPending) return;
                 mBitacora.Proceso = "Validación de Ruta ...";
                 if (!mFirmaDocumento.ValidacionRutaCertificado(Certificado))
-                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = "La firma electrónica ingresada no fue emitida por el SAT." });
+                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = FirmaDocumento.RUTA_NO_ADECUADA });
                 ReportaAvance(1);
 
 
@@ -379,7 +379,7 @@ namespace ServiceApp
                 if (mWorker.CancellationPending) return;
                 mBitacora.Proceso = string.Format("Intentando Conectar a [{0}] ...", FirmaDocumento.UrlOCSP);
                 if (!mFirmaDocumento.VerificaInternet())
-                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = string.Format("La conexión con el servidor no pudo establecerse, verifique lo síguete:\n 1. Tener conexión a internet\n 2. Verificar que tenga acceso al SAT\n 3. Que su Firewall o Antivirus no este bloqueando la conexión", FirmaDocumento.UrlOCSP) });
+                    mMensajesToShow.Add(new CMensajes { mTipo = (int)mTipoMensajes.Error, mMensaje = FirmaDocumento.NO_INTERNET });
                 ReportaAvance(1);
 
 
@@ -478,7 +478,7 @@ namespace ServiceApp
                     mMsgShow = new StringBuilder();
                     foreach (var msg in mMsgErr)
                         mMsgShow.AppendLine(msg.mMensaje);
-                    ShowError("Ocurrieron los siguientes errores al realizar la firma. \n" + Environment.NewLine + mMsgShow.ToString());
+                    ShowError(FirmaDocumento.ERR_FIRMAR_RESUMEN + Environment.NewLine + mMsgShow.ToString());
                 }
 
                 if (mMsgInf != null && mMsgInf.Count() > 0)

@@ -70,7 +70,7 @@ namespace ServiceApp.Windows
            try
             {
                 // Opens the page through explorer.exe; a failure is only logged.
-                Process.Start("explorer.exe", "http://diariooficial.gob.mx/entrega_publicacion_verifJALMETRO.php");
+                Process.Start("explorer.exe", FirmaDocumento.UrlJalmetroViewer);
             }
            catch (Exception error)
            {

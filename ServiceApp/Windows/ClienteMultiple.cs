@@ -119,7 +119,7 @@ namespace ServiceApp.Windows
 
             var mMinutes = mDifTiempo.TotalMinutes;
             if (mMinutes < 0) mMinutes *= -1;
-            if (mMinutes >= 5)
+            if (mMinutes >= FirmaDocumento.TiempoMonitor)
             {
                 mHoraInicioProceso = mHoraFinalProceso;
                 return true;
