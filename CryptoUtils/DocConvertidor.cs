@@ -207,23 +207,23 @@ namespace CryptoUtils
             private string Encontrar64()
             {
                 string programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                string pathe = null;
+                string path = null;
                 try
                 {
                     string[] encontrados = Directory.GetFiles(programFilesFolder + "\\Microsoft Office\\Office12\\", "Wordconv.exe", SearchOption.TopDirectoryOnly);
                     if (encontrados.Length == 0)
                     {
-                        pathe = "Falta instalar el parche";
+                        path = "Falta instalar el parche";
                     }
                     else if (encontrados.Length >= 1)
                     {
-                        pathe = encontrados[0];
+                        path = encontrados[0];
                     }
-                    return pathe;
+                    return path;
                 }
                 catch
                 {
-                    return pathe;
+                    return path;
                 }
             }
 
@@ -234,23 +234,23 @@ namespace CryptoUtils
             private string Encontrar32()
             {
                 string programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-                string pathe = null;
+                string path = null;
                 try
                 {
                     string[] encontrados = Directory.GetFiles(programFilesFolder + "\\Microsoft Office\\Office12\\", "Wordconv.exe", SearchOption.TopDirectoryOnly);
                     if (encontrados.Length == 0)
                     {
-                        pathe = "Falta instalar el parche";
+                        path = "Falta instalar el parche";
                     }
                     else if (encontrados.Length >= 1)
                     {
-                        pathe = encontrados[0];
+                        path = encontrados[0];
                     }
-                    return pathe;
+                    return path;
                 }
                 catch
                 {
-                    return pathe;
+                    return path;
                 }
             }
         }

@@ -58,8 +58,8 @@ namespace CryptoUtils
         {
             string responsable = string.Empty;
             X509CertificateParser certResValidar = new X509CertificateParser();
-            X509Certificate canalValidar = certResValidar.ReadCertificate(certificado);
-            string[] datosCertEmisor = canalValidar.IssuerDN.ToString().Split('=');
+            X509Certificate certificadoValidar = certResValidar.ReadCertificate(certificado);
+            string[] datosCertEmisor = certificadoValidar.IssuerDN.ToString().Split('=');
             foreach (string dat in datosCertEmisor)
             {
                 if (dat.Trim().StartsWith("Responsable:"))

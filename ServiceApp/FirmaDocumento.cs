@@ -346,8 +346,8 @@ namespace ServiceApp
             try
             {
                 byte[] _certResponsable = this.mAllCertificados.ByResponsable(CryptoUtils.Ocsp.GetResponsable(certificado));
-                string[] alg = mAllCertificados.GetResponsableRoot(_certResponsable, "CN");
-                byte[] certRoot = mAllCertificados.GetCertificadoRoot(alg);
+                string[] elementosRoot = mAllCertificados.GetResponsableRoot(_certResponsable, "CN");
+                byte[] certRoot = mAllCertificados.GetCertificadoRoot(elementosRoot);
                 if (_certResponsable != null)
                 {
                     numRoot = numRoot + 1;
